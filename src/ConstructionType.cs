@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum ConstructionType {
+    Undefinded,
+    Floor,
+    Wall,
+    Ceiling
+}

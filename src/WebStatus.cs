@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+public enum WebStatus
+{
+	Undefined,
+	Downloading,
+	Uploading,
+	Paused,
+	Completed,
+	Error
+}
