@@ -1,0 +1,85 @@
+/*
+ * The host's part for the project's scripts, as Unity and the planner's page play it: builds the
+ * scene in code and runs frames.
+ *   example/room.txt   the planner: each line "Object Method arg arg ..." is sent to that object's
+ *                      method as the string[] the page passes; "wait N" runs N frames.
+ *   example/level.xml  a saved level, loaded and played until the player dies and the level is
+ *                      reloaded.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+    public const float FrameSeconds = 0.1f;
+
+    public static int Main(string[] args)
+    {
+        if (args.Length != 1)
+        {
+            Console.Error.WriteLine("usage: dotnet run --project example -- <room.txt | level.xml>");
+            return 2;
+        }
+        if (args[0].EndsWith(".xml", StringComparison.Ordinal))
+        {
+            PlayLevel(File.ReadAllText(args[0]));
+        }
+        else
+        {
+            PlayRoom(File.ReadAllLines(args[0]));
+        }
+        return 0;
+    }
+
+    private static void PlayRoom(string[] lines)
+    {
+        Dictionary<string, GameObject> page = Scenes.Planner();
+        foreach (string line in lines.Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words[0] == "wait")
+            {
+                for (int i = int.Parse(words[1]); i > 0; i--)
+                {
+                    Host.Frame(FrameSeconds);
+                }
+                if (Host.Labels.Count > 0)
+                {
+                    Console.WriteLine("screen: " + string.Join(" | ", Host.Labels));
+                }
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            page[words[0]].SendMessage(words[1], words.Skip(2).ToArray());
+        }
+        foreach (ConstructedObject obj in page["Construction"].GetComponent<Construction>().constructed)
+        {
+            Console.WriteLine(obj.gameObject.name + " at " + obj.position + (obj is ConstructedWall wall && wall.holes != null ? ", holes: " + wall.holes.Length : ""));
+        }
+        foreach (InventoryItem item in page["Inventory"].GetComponent<Inventory>().inventory)
+        {
+            Transform placed = item.placeholder.transform;
+            Console.WriteLine("item " + item.id + " (" + item.type + ", " + item.status + ") at " + placed.position + " facing " + placed.forward + ", rotation " + placed.eulerAngles);
+        }
+    }
+
+    private static void PlayLevel(string saved)
+    {
+        Scenes.Level level = Scenes.BuildLevel(saved);
+        foreach (ConstructedObject obj in level.construction.constructed)
+        {
+            Console.WriteLine("loaded " + obj.gameObject.name + (obj is ConstructedWall wall && wall.holes != null ? " with " + wall.holes.Length + " hole(s)" : ""));
+        }
+        for (int frame = 1; frame <= 1000 && Host.LevelRequests.Count == 0; frame++)
+        {
+            Host.Frame(FrameSeconds);
+            if (frame % 5 == 0)
+            {
+                Console.WriteLine("t=" + Time.time.ToString("F1") + " minDist=" + level.player.minDist.ToString("F2") + " blur=" + (level.blur.enabled ? level.blur.blurSize.ToString("F2") : "off"));
+            }
+        }
+    }
+}
