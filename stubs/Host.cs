@@ -43,7 +43,7 @@ namespace UnityEngine
         /// <summary>Takes the object and its children out of the scene, as an asset that Instantiate copies.</summary>
         public static GameObject Prefab(GameObject go)
         {
-            foreach (Transform t in go.GetComponentsInChildren<Transform>())
+            foreach (Transform t in go.transform.GetComponentsInTree())
             {
                 scene.Remove(t.gameObject);
             }

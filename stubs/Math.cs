@@ -360,7 +360,7 @@ namespace UnityEngine
         public static int Range(int min, int max) { return max > min ? random.Next(min, max) : min; }
 
         /// <summary>A float from min to max, both included.</summary>
-        public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
+        public static float Range(float min, float max) { return min + random.NextInt64(0, (1 << 24) + 1) / (float)(1 << 24) * (max - min); }
 
         public static Vector3 onUnitSphere
         {
