@@ -16,8 +16,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> scene = new List<GameObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<KeyValuePair<float, KeyValuePair<MonoBehaviour, string>>> invokes =
-            new List<KeyValuePair<float, KeyValuePair<MonoBehaviour, string>>>();
+        internal static readonly List<(float due, MonoBehaviour behaviour, string method)> invokes =
+            new List<(float due, MonoBehaviour behaviour, string method)>();
         internal static readonly HashSet<int> mouseButtons = new HashSet<int>();
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
@@ -113,11 +113,10 @@ namespace UnityEngine
             }
             foreach (var invoke in invokes.ToArray())
             {
-                if (invoke.Key <= Time.time)
+                if (invoke.due <= Time.time)
                 {
                     invokes.Remove(invoke);
-                    MonoBehaviour b = invoke.Value.Key;
-                    if (b != null) Call(b, invoke.Value.Value);
+                    if (invoke.behaviour != null) Call(invoke.behaviour, invoke.method);
                 }
             }
             DestroyQueued();

@@ -38,23 +38,15 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            if (original is GameObject go)
+            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source != null)
             {
                 Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-                GameObject clone = Clone(go, map);
-                clone.name = go.name + "(Clone)";
-                clone.transform.position = go.transform.position;
-                clone.transform.rotation = go.transform.rotation;
-                return clone;
-            }
-            if (original is Component c)
-            {
-                Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-                GameObject clone = Clone(c.gameObject, map);
-                clone.name = c.gameObject.name + "(Clone)";
-                clone.transform.position = c.transform.position;
-                clone.transform.rotation = c.transform.rotation;
-                return map[c];
+                GameObject clone = Clone(source, map);
+                clone.name = source.name + "(Clone)";
+                clone.transform.position = source.transform.position;
+                clone.transform.rotation = source.transform.rotation;
+                return map[original];
             }
             Object copy = (Object)original.MemberwiseClone();
             copy.name = original.name + "(Clone)";
@@ -350,8 +342,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Host.invokes.Add(new KeyValuePair<float, KeyValuePair<MonoBehaviour, string>>(
-                Time.time + time, new KeyValuePair<MonoBehaviour, string>(this, methodName)));
+            Host.invokes.Add((Time.time + time, this, methodName));
         }
     }
 
