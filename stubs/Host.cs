@@ -53,12 +53,10 @@ namespace UnityEngine
         /// <summary>Empties the scene for a new level, with what was recorded; time and PlayerPrefs stay.</summary>
         public static void Clear()
         {
-            foreach (GameObject go in scene)
+            foreach (GameObject go in scene.ToArray())
             {
-                go.destroyed = true;
-                foreach (Component c in go.components) c.destroyed = true;
+                MarkDestroyed(go);
             }
-            scene.Clear();
             destroyQueue.Clear();
             coroutines.Clear();
             invokes.Clear();
@@ -182,9 +180,7 @@ namespace UnityEngine
                     go.transform.SetParent(null, false);
                     foreach (Transform t in go.transform.GetComponentsInTree())
                     {
-                        scene.Remove(t.gameObject);
-                        t.gameObject.destroyed = true;
-                        foreach (Component c in t.gameObject.components) c.destroyed = true;
+                        MarkDestroyed(t.gameObject);
                     }
                 }
                 else if (o is Component c)
@@ -197,6 +193,13 @@ namespace UnityEngine
                     o.destroyed = true;
                 }
             }
+        }
+
+        private static void MarkDestroyed(GameObject go)
+        {
+            scene.Remove(go);
+            go.destroyed = true;
+            foreach (Component c in go.components) c.destroyed = true;
         }
 
         private static IEnumerable<Transform> GetComponentsInTree(this Transform t)

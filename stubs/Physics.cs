@@ -159,19 +159,18 @@ namespace UnityEngine
             int axis = 0;
             for (int i = 0; i < 3; i++)
             {
-                float oi = i == 0 ? o.x : i == 1 ? o.y : o.z, di = i == 0 ? d.x : i == 1 ? d.y : d.z, ei = i == 0 ? e.x : i == 1 ? e.y : e.z;
-                if (Math.Abs(di) < 1e-12f)
+                if (Math.Abs(d[i]) < 1e-12f)
                 {
-                    if (oi < -ei || oi > ei) return false;
+                    if (o[i] < -e[i] || o[i] > e[i]) return false;
                     continue;
                 }
-                float t1 = (-ei - oi) / di, t2 = (ei - oi) / di;
+                float t1 = (-e[i] - o[i]) / d[i], t2 = (e[i] - o[i]) / d[i];
                 if (Math.Min(t1, t2) > near) { near = Math.Min(t1, t2); axis = i; }
                 far = Math.Min(far, Math.Max(t1, t2));
             }
             if (near > far || near <= 0) return false;
-            float sign = (axis == 0 ? d.x : axis == 1 ? d.y : d.z) > 0 ? -1f : 1f;
-            Vector3 normal = axis == 0 ? new Vector3(sign, 0, 0) : axis == 1 ? new Vector3(0, sign, 0) : new Vector3(0, 0, sign);
+            Vector3 normal = Vector3.zero;
+            normal[axis] = d[axis] > 0 ? -1f : 1f;
             return Hit(ray, near, transform.TransformDirection(normal), maxDistance, out hitInfo);
         }
     }

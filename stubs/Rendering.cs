@@ -135,11 +135,17 @@ namespace UnityEngine
                 Bounds local = filter.sharedMesh.bounds, world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
                 for (int i = 0; i < 8; i++)
                 {
-                    Vector3 e = local.extents;
-                    world.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+                    world.Encapsulate(transform.TransformPoint(Corner(local, i)));
                 }
                 return world;
             }
+        }
+
+        /// <summary>Corner i (0 to 7) of the box: bits 0, 1 and 2 of i pick the high x, y and z.</summary>
+        private static Vector3 Corner(Bounds b, int i)
+        {
+            Vector3 e = b.extents;
+            return b.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
         }
 
         /// <summary>True while enabled, on an active object, with part of its box in the main camera's view.</summary>
@@ -152,8 +158,7 @@ namespace UnityEngine
                 Bounds b = bounds;
                 for (int i = 0; i < 9; i++)
                 {
-                    Vector3 e = i == 8 ? Vector3.zero : b.extents;
-                    Vector3 s = cam.WorldToScreenPoint(b.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+                    Vector3 s = cam.WorldToScreenPoint(i == 8 ? b.center : Corner(b, i));
                     if (s.z > 0 && s.x >= 0 && s.x <= Screen.width && s.y >= 0 && s.y <= Screen.height) return true;
                 }
                 return false;
