@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 public static class Program
@@ -23,6 +24,8 @@ public static class Program
             Console.Error.WriteLine("usage: dotnet run --project example -- <room.txt | level.xml>");
             return 2;
         }
+        // The room's bundle URLs are relative to its file, as a page's are to the page.
+        Host.PageUrl = new Uri(Path.GetFullPath(args[0]));
         if (args[0].EndsWith(".xml", StringComparison.Ordinal))
         {
             PlayLevel(File.ReadAllText(args[0]));
@@ -45,6 +48,8 @@ public static class Program
                 for (int i = int.Parse(words[1]); i > 0; i--)
                 {
                     Host.Frame(FrameSeconds);
+                    // A frame takes real time, in which downloads go on.
+                    Thread.Sleep(10);
                 }
                 if (Host.Labels.Count > 0)
                 {
@@ -62,7 +67,8 @@ public static class Program
         foreach (InventoryItem item in page["Inventory"].GetComponent<Inventory>().inventory)
         {
             Transform placed = item.placeholder.transform;
-            Console.WriteLine("item " + item.id + " (" + item.type + ", " + item.status + ") at " + placed.position + " facing " + placed.forward + ", rotation " + placed.eulerAngles);
+            Console.WriteLine("item " + item.id + " (" + item.type + ", " + item.status + ") at " + placed.position + " facing " + placed.forward + ", rotation " + placed.eulerAngles
+                + (item.gameObject != null ? ", object " + item.gameObject.name + " on layer " + item.gameObject.layer + (item.gameObject.GetComponent<InventoryAsset>().doorIsOpenable ? ", opens" : "") : ", error: " + item.error));
         }
     }
 

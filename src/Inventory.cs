@@ -428,7 +428,7 @@ public class Inventory : VMBaseType
                 item.currentRotation = rot;
                 Sticky(item);
                 
-                Application.ExternalCall("norlelioItemMoved", item.placeholder.transform.position.x, item.placeholder.transform.position.y, item.placeholder.transform.position.z, item.placeholder.transform.localEulerAngles.y);
+                Application.ExternalCall("norlelioItemMoved", item.id, item.placeholder.transform.position.x, item.placeholder.transform.position.y, item.placeholder.transform.position.z, item.placeholder.transform.localEulerAngles.y);
             }
         }
         

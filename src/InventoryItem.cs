@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 
 [Serializable]
 public class InventoryItem {
@@ -25,8 +26,28 @@ public class InventoryItem {
         error = null;
 
         this.url = url;
+        status = WebStatus.Downloading;
+        placeholder.guiOffset = guiPositionOffset;
+        placeholder.StartCoroutine(Download(layer, layerPassive));
+    }
 
-        Debug.LogError("Downloading is not implemented");
+    /** Runs on the placeholder, whose bar follows the download **/
+    private IEnumerator Download ( int layer, int layerPassive ) {
+        WWW www = new WWW(url);
+        while ( !www.isDone ) {
+            placeholder.progression = www.progress;
+            yield return 1;
+        }
+
+        if ( www.error != null ) {
+            status = WebStatus.Error;
+            error = www.error;
+            placeholder.DoError(id, "Download of " + url + " failed: " + error);
+        } else {
+            gameObject = UnityEngine.Object.Instantiate(www.assetBundle.mainAsset) as GameObject;
+            status = WebStatus.Completed;
+            PlaceFinalAsset(layer, layerPassive);
+        }
     }
 
     protected void PlaceFinalAsset(int layerActive, int layerPassive) {
@@ -85,7 +106,7 @@ public class InventoryItem {
             gameObject = null;
         }
         if ( placeholder != null ) {
-            GameObject.Destroy (placeholder);
+            GameObject.Destroy (placeholder.gameObject);
             placeholder = null;
         }
     }

@@ -30,7 +30,7 @@ public class Placeholder : VMBaseType
         }
     }
 
-    private void OnGUIDraw()
+    private void OnGUI()
     {
         if (guiSkin != null)
         {

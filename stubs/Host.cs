@@ -21,6 +21,8 @@ namespace UnityEngine
         internal static readonly HashSet<int> mouseButtons = new HashSet<int>();
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
+        /// <summary>The page's address, that WWW reads relative URLs against as the web player does.</summary>
+        public static Uri PageUrl = new Uri(Environment.CurrentDirectory + "/");
         /// <summary>Each Application.ExternalCall as the page got it, e.g. norlelioItemMoved(7, 1.5, 0, 2, 90).</summary>
         public static readonly List<string> PageCalls = new List<string>();
         /// <summary>The text of every GUI label drawn in the last frame.</summary>

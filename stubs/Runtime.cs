@@ -133,7 +133,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Downloads an http(s) URL, or reads a file:// URL from disk, in the background.</summary>
+    /// <summary>Downloads an http(s) URL, or reads a file:// URL from disk, in the background; a relative URL is read against Host.PageUrl.</summary>
     public class WWW
     {
         private static readonly HttpClient client = new HttpClient();
@@ -161,15 +161,16 @@ namespace UnityEngine
         {
             Stream stream;
             long length;
-            if (url.StartsWith("file://", StringComparison.Ordinal))
+            Uri uri = new Uri(Host.PageUrl, url);
+            if (uri.IsFile)
             {
-                FileStream file = File.OpenRead(new Uri(url).LocalPath);
+                FileStream file = File.OpenRead(uri.LocalPath);
                 stream = file;
                 length = file.Length;
             }
             else
             {
-                HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                HttpResponseMessage response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead);
                 if (!response.IsSuccessStatusCode)
                 {
                     throw new IOException((int)response.StatusCode + " " + response.ReasonPhrase);
