@@ -4,7 +4,7 @@
  *   example/room.txt   the planner: each line "Object Method arg arg ..." is sent to that object's
  *                      method as the string[] the page passes; "wait N" runs N frames.
  *   example/level.xml  a saved level, loaded and played until the player dies and the level is
- *                      reloaded.
+ *                      reloaded, then played once more with the walls twice as fast.
  */
 using System;
 using System.Collections.Generic;
@@ -74,17 +74,27 @@ public static class Program
 
     private static void PlayLevel(string saved)
     {
-        Scenes.Level level = Scenes.BuildLevel(saved);
-        foreach (ConstructedObject obj in level.construction.constructed)
+        // Unity builds the level anew when the death reloads it; PlayerPrefs stay. Two tries, then the end.
+        for (int attempt = 1; attempt <= 2; attempt++)
         {
-            Console.WriteLine("loaded " + obj.gameObject.name + (obj is ConstructedWall wall && wall.holes != null ? " with " + wall.holes.Length + " hole(s)" : ""));
-        }
-        for (int frame = 1; frame <= 1000 && Host.LevelRequests.Count == 0; frame++)
-        {
-            Host.Frame(FrameSeconds);
-            if (frame % 5 == 0)
+            Scenes.Level level = Scenes.BuildLevel(saved);
+            foreach (ConstructedObject obj in level.construction.constructed)
             {
-                Console.WriteLine("t=" + Time.time.ToString("F1") + " minDist=" + level.player.minDist.ToString("F2") + " blur=" + (level.blur.enabled ? level.blur.blurSize.ToString("F2") : "off"));
+                Renderer shown = obj.gameObject.GetComponent<Renderer>();
+                Console.WriteLine("loaded " + obj.gameObject.name + ", material " + shown.sharedMaterial.name + " (UV of a corner " + obj.mesh.uv[1] + ")"
+                    + (obj is ConstructedWall wall && wall.holes != null ? ", holes " + string.Join(" ", wall.holes.Select(h => h.hole)) : ""));
+            }
+            for (int frame = 1; frame <= 1000 && Host.LevelRequests.Count == 0; frame++)
+            {
+                Host.Frame(FrameSeconds);
+                if (frame == 1)
+                {
+                    Console.WriteLine("try " + attempt + ": the walls close in at " + level.construction.constructed.Last().gameObject.GetComponentInChildren<TranslateWall>().direction.magnitude + " a second");
+                }
+                if (frame % 5 == 0)
+                {
+                    Console.WriteLine("t=" + Time.time.ToString("F1") + " minDist=" + level.player.minDist.ToString("F2") + " blur=" + (level.blur.enabled ? level.blur.blurSize.ToString("F2") : "off"));
+                }
             }
         }
     }

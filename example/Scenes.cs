@@ -126,6 +126,9 @@ public static class Scenes
         level.room = new GameObject("Room").AddComponent<ShrinkingRoomConstructor>();
         level.room.constructor = level.construction;
         level.room.wallSettings.door = Door();
+        level.room.wallSettings.window = Window();
+        level.room.wallSettings.applicableMaterials = new PickableMaterial[] { Material("Brick", 512) };
+        level.room.floorSettings.applicableMaterials = new PickableMaterial[] { Material("Oak", 256) };
         Furniture table = new Furniture();
         table.text = "Table";
         table.prefab = new GameObject[] { Host.Prefab(Cube("Table")) };
@@ -156,6 +159,25 @@ public static class Scenes
         }
         new GameObject("Shrinking").AddComponent<SpeedupShrinking>().root = root;
         return level;
+    }
+
+    /// <summary>A window prefab: Window and its pane, 1 wide and 0.8 high about the window's place.</summary>
+    private static GameObject Window()
+    {
+        GameObject window = new GameObject("Window");
+        GameObject pane = Cube("Pane");
+        pane.transform.parent = window.transform;
+        pane.transform.localScale = new Vector3(1f, 0.8f, 0.05f);
+        return Host.Prefab(window);
+    }
+
+    /// <summary>A pickable material of that name, with a blank square texture of that size.</summary>
+    private static PickableMaterial Material(string name, int size)
+    {
+        PickableMaterial pickable = new PickableMaterial();
+        pickable.text = name;
+        pickable.material = new Material[] { new Material { name = name, mainTexture = new Texture2D(size, size) } };
+        return pickable;
     }
 
     /// <summary>A door prefab: Door, its frame, and the leaf that an open door hides.</summary>

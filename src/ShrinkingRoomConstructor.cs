@@ -258,7 +258,7 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
         CreateDoorHole(origWall, door, true);
     }
 
-    private void CreateDoorHole(ConstructedObject origWall, GameObject door, bool rebuild) {
+    private void CreateDoorHole(ConstructedObject origWall, GameObject door, bool rebuild, bool window = false) {
         BoxCollider box = door.GetComponent<BoxCollider>();
         ConstructedWall wall = origWall as ConstructedWall;
         ObjectIDHolder idHolder = door.GetComponent<ObjectIDHolder>();
@@ -270,16 +270,20 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
         float width = (wallWorldRect.bottomRight - wallWorldRect.bottomLeft).magnitude;
         float height = (wallWorldRect.topLeft - wallWorldRect.bottomLeft).magnitude;
         float normalized_xPos = plane.GetDistanceToPoint(doorCenter) / width;
+        //A window's hole sits around the centre of its box, a door's starts at the floor
+        Plane foot = new Plane((wallWorldRect.topLeft - wallWorldRect.bottomLeft).normalized, wallWorldRect.bottomLeft);
+        float normalized_yPos = foot.GetDistanceToPoint(door.transform.TransformPoint(box.center)) / height;
 
         width = (box.size.x > box.size.z ? box.size.x : box.size.z) / width;
         height = box.size.y / height;
         width *= 0.999f;
         height *= 0.999f;
-        Rect holeRect = new Rect(normalized_xPos - width / 2, 0, width, height);
+        Rect holeRect = new Rect(normalized_xPos - width / 2, window ? normalized_yPos - height / 2 : 0, width, height);
         wall.AddHole(idHolder.id, holeRect, rebuild);
     }
 
     private void CreateWindowHole(ConstructedObject origWall, GameObject door) {
+        CreateDoorHole(origWall, door, true, true);
     }
 
 

@@ -7,6 +7,7 @@ public class SpeedupShrinking : MonoBehaviour {
     public bool reset = false;
 
 	void Start () {
+        speed = PlayerPrefs.GetFloat("ShrinkSpeed", speed);
         translators = root.GetComponentsInChildren<TranslateWall>();
         foreach (TranslateWall tw in translators) {
             tw.direction *= speed;
