@@ -7,8 +7,10 @@ using Xunit;
 
 public class PlayerScriptTests
 {
-    private static Scenes.Level Level()
+    /// <summary>The example's level, on a first try (the stored shrink speed reset).</summary>
+    internal static Scenes.Level Level()
     {
+        PlayerPrefs.DeleteAll();
         return Scenes.BuildLevel(File.ReadAllText("level.xml"));
     }
 
