@@ -226,7 +226,8 @@ public class PlannerTests
         Assert.StartsWith("Placeholder chair", chair.name);
         Assert.StartsWith("Placeholder generic", picture.name);
         Assert.StartsWith("Placeholder generic", lamp.name);
-        Assert.All(inventory.inventory, item => Assert.Equal(WebStatus.Downloading, item.status));
+        // A file read may finish before the coroutine's first check, so a started download may be done already.
+        Assert.All(inventory.inventory, item => Assert.Contains(item.status, new[] { WebStatus.Downloading, WebStatus.Completed }));
     }
 
     [Fact]
