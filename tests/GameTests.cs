@@ -33,7 +33,7 @@ public class GameTests
         return new GameObject(name).AddComponent<T>();
     }
 
-    private static void Near(Vector3 expected, Vector3 actual)
+    internal static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameTests;
 
 /// <summary>
 /// The planner's jobs as the page plays them: string arguments to Construction and Inventory in the
@@ -44,11 +45,6 @@ public class PlannerTests
             Thread.Sleep(2);
         }
         Host.Frame(0.1f);
-    }
-
-    private static void Near(Vector3 expected, Vector3 actual)
-    {
-        Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
     }
 
     /// <summary>The numbers of the page's last call, e.g. norlelioItemMoved(10, -1, 0.075, -1, 90).</summary>
