@@ -37,6 +37,7 @@ public class InventoryItem {
         while ( !www.isDone ) {
             placeholder.progression = www.progress;
             yield return 1;
+            if ( placeholder == null ) yield break; // removed while downloading
         }
 
         if ( www.error != null ) {
@@ -81,7 +82,9 @@ public class InventoryItem {
 
 		gameObject.layer = layer;
 
-		placeholder.gameObject.SetActive(false);
+		placeholder.renderer.enabled = false;
+		placeholder.collider.enabled = false;
+		placeholder.enabled = false;
 
         gameObject.transform.position = placeholder.transform.position;
         gameObject.transform.parent = placeholder.transform;

@@ -106,7 +106,7 @@ namespace UnityEngine
                 {
                     coroutines.Remove(c);
                 }
-                else if (c.owner.gameObject.activeSelf && Due(c) && !Step(c))
+                else if (c.owner.gameObject.activeInHierarchy && Due(c) && !Step(c))
                 {
                     coroutines.Remove(c);
                 }
@@ -140,7 +140,7 @@ namespace UnityEngine
             return found;
         }
 
-        private static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeSelf; }
+        private static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
 
         private static bool Due(Coroutine c)
         {

@@ -140,7 +140,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Host.scene)
             {
-                if (go.activeSelf)
+                if (go.activeInHierarchy)
                 {
                     foreach (Component c in go.components)
                     {
@@ -181,6 +181,8 @@ namespace UnityEngine
         }
 
         public bool activeSelf { get { return active; } }
+        /// <summary>Active itself and under active parents only, as Unity 4 makes activity hierarchical.</summary>
+        public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         public void SetActive(bool value) { active = value; }
 
         internal Component Attach(Component c)
@@ -223,7 +225,7 @@ namespace UnityEngine
 
         private void Collect<T>(Type type, List<T> found)
         {
-            if (!active)
+            if (!activeInHierarchy)
             {
                 return;
             }

@@ -69,7 +69,7 @@ namespace UnityEngine
             bool found = false;
             foreach (GameObject go in Host.scene)
             {
-                if (!go.activeSelf || (layerMask & (1 << go.layer)) == 0) continue;
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
                 foreach (Component c in go.components)
                 {
                     if (c is Collider collider && collider.enabled && collider.Raycast(ray, out RaycastHit hit, maxDistance)

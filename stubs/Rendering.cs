@@ -154,7 +154,7 @@ namespace UnityEngine
             get
             {
                 Camera cam = Camera.main;
-                if (!enabled || !gameObject.activeSelf || cam == null) return false;
+                if (!enabled || !gameObject.activeInHierarchy || cam == null) return false;
                 Bounds b = bounds;
                 for (int i = 0; i < 9; i++)
                 {
@@ -187,7 +187,7 @@ namespace UnityEngine
                 foreach (GameObject go in Host.scene)
                 {
                     Camera cam = go.GetComponent<Camera>();
-                    if (cam != null && cam.enabled && go.activeSelf) return cam;
+                    if (cam != null && cam.enabled && go.activeInHierarchy) return cam;
                 }
                 return null;
             }

@@ -264,7 +264,8 @@ public class PlannerTests
         Assert.Equal("Chair(Clone)", chair.gameObject.name);
         Assert.Same(chair.placeholder.transform, chair.gameObject.transform.parent);
         Near(chair.placeholder.transform.position, chair.gameObject.transform.position);
-        Assert.False(chair.placeholder.gameObject.activeSelf);
+        Assert.True(chair.gameObject.activeInHierarchy);
+        Assert.False(chair.placeholder.renderer.enabled || chair.placeholder.collider.enabled || chair.placeholder.enabled);
         Assert.Equal(10, chair.gameObject.GetComponent<ObjectIDHolder>().id);
         Assert.Equal(LayerMask.NameToLayer("Inventory"), chair.gameObject.layer);
         // The lamp's bundle says userCanMove=false: it goes to the passive layer.
@@ -303,6 +304,13 @@ public class PlannerTests
     {
         inventory.Remove(A("4"));
         Assert.Equal("norlelioError(4, \"Delete failed, no inventory items left\")", Host.PageCalls.Last());
+
+        inventory.AddFurniture(A("4 1 0.5 1 0 chair.bundle"));
+        inventory.Remove(A("4"));
+        Thread.Sleep(100);
+        Host.Frame(0.1f);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<InventoryAsset>());
+        Assert.DoesNotContain(Host.Log, line => line.Contains("Exception"));
 
         inventory.AddFurniture(A("4 1 0.5 1 0 chair.bundle"));
         inventory.AddFurniture(A("4 2 0.5 1 0 missing.bundle"));
