@@ -220,10 +220,17 @@ namespace UnityEngine
                         continue;
                     }
                     string value = pair.Substring(eq + 1);
-                    f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
+                    f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : f.FieldType == typeof(Vector3) ? Vector3Of(value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
                 }
             }
             mainAsset = go;
+        }
+
+        /// <summary>A Vector3 field's value, written x,y,z.</summary>
+        private static Vector3 Vector3Of(string value)
+        {
+            float[] xyz = value.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
         }
 
         public Object mainAsset { get; private set; }

@@ -338,14 +338,12 @@ public class PlannerTests
         Assert.All(Host.PageCalls, call => Assert.Matches("^norlelioError\\(-3, \"Placeholder chair.*: \\(1.0, 0.1, 1.0\\) : \\(1.0, 0.1, 1.0\\)\"\\)$", call));
     }
 
-    /// <summary>A placed chair whose model stands z-up, so its rotateNormal is its forward axis (the world's up).</summary>
+    /// <summary>A placed chair whose model stands z-up, so its bundle's rotateNormal is its forward axis (the world's up).</summary>
     private InventoryAsset PlacedChair()
     {
         inventory.AddFurniture(A("10 1 0.5 1 45 chair.bundle chair"));
         Settle();
-        InventoryAsset asset = Item(10).gameObject.GetComponent<InventoryAsset>();
-        asset.rotateNormal = Vector3.forward;
-        return asset;
+        return Item(10).gameObject.GetComponent<InventoryAsset>();
     }
 
     private static void Drag(InventoryAsset asset, Vector3 from, Vector3 to, bool move)
