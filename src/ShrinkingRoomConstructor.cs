@@ -158,16 +158,6 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
                     }
                 }
             }
-            //update UV
-            if (build.type == ConstructionType.Floor) {
-                SetUVFloor(build);
-            }
-            else if(build.type == ConstructionType.Wall) {
-                SetUVWall(build);
-            }
-            else {
-                Debug.LogError("Unsupported ConstructedObject type found in load: " + build.type);
-            }
         }
 
         //Add ConstructionObject to scene graph
@@ -186,6 +176,19 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
             }
             else {
                 throw new System.Exception("Uknown child node [" + children[i].Name + "]");
+            }
+        }
+
+        if (attr != null) {
+            //update UV, once the children's holes have rebuilt the mesh
+            if (build.type == ConstructionType.Floor) {
+                SetUVFloor(build);
+            }
+            else if(build.type == ConstructionType.Wall) {
+                SetUVWall(build);
+            }
+            else {
+                Debug.LogError("Unsupported ConstructedObject type found in load: " + build.type);
             }
         }
     }

@@ -54,10 +54,10 @@ public class GameTests
         Assert.Equal(2.4f, built[1].position.y, 3);
         Assert.All(built.Skip(1), obj => Assert.Same(floor, obj.gameObject.transform.parent));
         Assert.Equal("Oak", built[0].gameObject.renderer.sharedMaterial.name);
-        Assert.Equal("Brick", built[3].gameObject.renderer.sharedMaterial.name);
+        Assert.Equal("Brick", built[2].gameObject.renderer.sharedMaterial.name);
         // 256-pixel units over Oak's 256 and Brick's 512 pixels, at the settings' scale of 0.5.
         Assert.Equal(1.5f, built[0].mesh.uv.Max(uv => uv.x), 3);
-        Assert.Equal(0.6f, built[3].mesh.uv.Max(uv => uv.y), 3);
+        Assert.Equal(0.6f, built[2].mesh.uv.Max(uv => uv.y), 3);
 
         Transform door = built[2].gameObject.transform.GetChild(0);
         Assert.Equal(LayerMask.NameToLayer("Door"), door.gameObject.layer);
