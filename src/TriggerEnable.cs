@@ -48,7 +48,7 @@ public class TriggerEnable : MonoBehaviour {
         color.a = 1;
         yield return new WaitForSeconds(4f);
         while(t < 2f) {
-            color.a = 1 - t * .5f;
+            color.a = 2 - t;
             t += Time.deltaTime;
             yield return null;
         }

@@ -345,7 +345,13 @@ public class GameTests
         Frames(5);
         Assert.Equal(0.5f, GUI.color.a, 3);
         trigger.SendMessage("OnTriggerEnter", player);
-        Frames(60);
+        for (int frame = 0; frame < 60; frame++)
+        {
+            // In, held, then out from full: no frame drops the text by more than a step.
+            float shown = GUI.color.a;
+            Frames(1);
+            Assert.True(GUI.color.a > shown - 0.15f, "alpha fell from " + shown + " to " + GUI.color.a);
+        }
         Assert.Empty(Host.Labels);
         Assert.Single(Host.Log, "Log: This Door Requires A Key!");
         Assert.False(trigger.enableMe.enabled);
