@@ -238,8 +238,14 @@ namespace UnityEngine
         public static GUISkin skin { get; set; }
         public static Color color { get; set; } = Color.white;
 
+        /// <summary>While the left button is held over the rect, the pointer's x from leftValue at its left edge to rightValue at its right; else the value, clamped.</summary>
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
         {
+            float x = Input.mousePosition.x, y = Screen.height - Input.mousePosition.y;
+            if (Input.GetMouseButton(0) && x >= position.xMin && x <= position.xMax && y >= position.yMin && y <= position.yMax)
+            {
+                return leftValue + (rightValue - leftValue) * (x - position.x) / position.width;
+            }
             return Math.Clamp(value, Math.Min(leftValue, rightValue), Math.Max(leftValue, rightValue));
         }
     }

@@ -488,5 +488,10 @@ public class GameTests
         Time.timeScale = 9;
         Frames(1);
         Assert.Equal(5, Time.timeScale);
+        // A press at the slider's middle (15 pixels below the top of the screen) sets the middle of 0.5 to 5.
+        Host.SetMouseButton(0, true);
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height - 15, 0);
+        Frames(1);
+        Assert.Equal(2.75f, Time.timeScale, 3);
     }
 }
