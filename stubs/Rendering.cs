@@ -244,7 +244,7 @@ namespace UnityEngine
             float x = Input.mousePosition.x, y = Screen.height - Input.mousePosition.y;
             if (Input.GetMouseButton(0) && x >= position.xMin && x <= position.xMax && y >= position.yMin && y <= position.yMax)
             {
-                return leftValue + (rightValue - leftValue) * (x - position.x) / position.width;
+                return Mathf.Lerp(leftValue, rightValue, (x - position.x) / position.width);
             }
             return Math.Clamp(value, Math.Min(leftValue, rightValue), Math.Max(leftValue, rightValue));
         }
