@@ -14,8 +14,11 @@ public class Death : MonoBehaviour {
 
 	public Light source;
 	public AnimationCurve intensity;
+	private bool dying = false;
 
 	private void playerDeath(string reason){
+		if(dying) return;
+		dying = true;
 		GameObject player = FindObjectOfType<CharacterController>().gameObject;
 
 		Fabric.EventManager.Instance.PostEvent("SceneChange", player);

@@ -204,8 +204,10 @@ public class GameTests
         Frames(2);
         Assert.Empty(Posted);
         water.transform.position = new Vector3(0, 1.1f, 0);
-        Frames(1);
-        Assert.Contains("BreathHyper on Player", Posted);
+        // Above the water on every frame of the 1 s fade: one death, one reload.
+        Frames(12);
+        Assert.Equal(new[] { "SceneChange on Player", "BreathStop on Player", "BreathHyper on Player" }, Posted);
+        Assert.Equal(new[] { "0" }, Host.LevelRequests);
     }
 
     [Fact]
