@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 public struct ConstructionRect
 {
@@ -84,32 +85,33 @@ public struct ConstructionRect
     {
         ConstructionRect rect = new ConstructionRect();
         string[] vals = s.Split(';');
-        rect.x1 = float.Parse(vals[0]);
-        rect.y1 = float.Parse(vals[1]);
-        rect.z1 = float.Parse(vals[2]);
+        rect.x1 = float.Parse(vals[0], CultureInfo.InvariantCulture);
+        rect.y1 = float.Parse(vals[1], CultureInfo.InvariantCulture);
+        rect.z1 = float.Parse(vals[2], CultureInfo.InvariantCulture);
 
-        rect.x2 = float.Parse(vals[3]);
-        rect.y2 = float.Parse(vals[4]);
-        rect.z2 = float.Parse(vals[5]);
+        rect.x2 = float.Parse(vals[3], CultureInfo.InvariantCulture);
+        rect.y2 = float.Parse(vals[4], CultureInfo.InvariantCulture);
+        rect.z2 = float.Parse(vals[5], CultureInfo.InvariantCulture);
 
-        rect.x3 = float.Parse(vals[6]);
-        rect.y3 = float.Parse(vals[7]);
-        rect.z3 = float.Parse(vals[8]);
+        rect.x3 = float.Parse(vals[6], CultureInfo.InvariantCulture);
+        rect.y3 = float.Parse(vals[7], CultureInfo.InvariantCulture);
+        rect.z3 = float.Parse(vals[8], CultureInfo.InvariantCulture);
 
-        rect.x4 = float.Parse(vals[9]);
-        rect.y4 = float.Parse(vals[10]);
-        rect.z4 = float.Parse(vals[11]);
+        rect.x4 = float.Parse(vals[9], CultureInfo.InvariantCulture);
+        rect.y4 = float.Parse(vals[10], CultureInfo.InvariantCulture);
+        rect.z4 = float.Parse(vals[11], CultureInfo.InvariantCulture);
 
         return rect;
     }
 
     public string ToSaveString()
     {
+        IFormatProvider invariant = CultureInfo.InvariantCulture;
         return ""
-            + x1 + ";" + y1 + ";" + z1 + ";"
-            + x2 + ";" + y2 + ";" + z2 + ";"
-            + x3 + ";" + y3 + ";" + z3 + ";"
-            + x4 + ";" + y4 + ";" + z4;
+            + x1.ToString(invariant) + ";" + y1.ToString(invariant) + ";" + z1.ToString(invariant) + ";"
+            + x2.ToString(invariant) + ";" + y2.ToString(invariant) + ";" + z2.ToString(invariant) + ";"
+            + x3.ToString(invariant) + ";" + y3.ToString(invariant) + ";" + z3.ToString(invariant) + ";"
+            + x4.ToString(invariant) + ";" + y4.ToString(invariant) + ";" + z4.ToString(invariant);
     }
 
     public void SetFromArr(string[] args, int firstIndex)

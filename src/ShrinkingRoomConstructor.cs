@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public class ShrinkingRoomConstructor : MonoBehaviour {
     public Construction constructor;
@@ -295,12 +296,12 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
     }
     private Quaternion FromQString(string s) {
         string[] split = s.Split(';');
-        return new Quaternion(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]), float.Parse(split[3]));
+        return new Quaternion(float.Parse(split[0], CultureInfo.InvariantCulture), float.Parse(split[1], CultureInfo.InvariantCulture), float.Parse(split[2], CultureInfo.InvariantCulture), float.Parse(split[3], CultureInfo.InvariantCulture));
     }
 
     private Vector3 FromV3String(string s) {
         string[] split = s.Split(';');
-        return new Vector3(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]));
+        return new Vector3(float.Parse(split[0], CultureInfo.InvariantCulture), float.Parse(split[1], CultureInfo.InvariantCulture), float.Parse(split[2], CultureInfo.InvariantCulture));
     }
 
     private void LoadObj(XmlNode node, Transform parent) {

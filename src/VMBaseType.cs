@@ -6,6 +6,7 @@
  * default values.
  */
 using UnityEngine;
+using System.Globalization;
 
 public abstract class VMBaseType : MonoBehaviour
 {
@@ -93,7 +94,7 @@ public abstract class VMBaseType : MonoBehaviour
     {
         float toReturn = 0;
 
-        bool result = float.TryParse(str, out toReturn);
+        bool result = float.TryParse(str, NumberStyles.Float, CultureInfo.CurrentCulture, out toReturn);
 
         if (!result)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -36,6 +37,16 @@ public class GameTests
     internal static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
+    }
+
+    /// <summary>Runs the code as on a machine that writes one and a half as "1,5".</summary>
+    internal static void WithDecimalComma(Action run)
+    {
+        CultureInfo previous = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try { run(); } finally { CultureInfo.CurrentCulture = previous; }
     }
 
     private static void Near(Rect expected, Rect actual)
@@ -79,6 +90,9 @@ public class GameTests
         // The door is 0.9 by 2 in the middle of a 6 by 2.4 wall; the window's pane 1 by 0.8 about 1.4 up.
         Near(new Rect(0.5f - 0.075f * 0.999f, 0, 0.15f * 0.999f, 2 / 2.4f * 0.999f), ((ConstructedWall)level.construction.constructed[2]).holes.Single().hole);
         Near(new Rect(0.5f - 0.5f / 6 * 0.999f, 1.4f / 2.4f - 0.4f / 2.4f * 0.999f, 1 / 6f * 0.999f, 0.8f / 2.4f * 0.999f), ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole);
+        Rect window = ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole;
+        WithDecimalComma(() => level = PlayerScriptTests.Level());
+        Near(window, ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole);
     }
 
     [Fact]

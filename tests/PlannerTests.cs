@@ -194,12 +194,17 @@ public class PlannerTests
         ConstructionRect rect = new ConstructionRect(new Vector3(0, 2, 0), new Vector3(4, 2, 0), Vector3.zero, new Vector3(4, 0, 0));
         ConstructionRect moved = rect.Offset(new Vector3(0.5f, 0, 1));
         Assert.Equal(moved, ConstructionRect.FromSaveString(moved.ToSaveString()));
+        string saved = moved.ToSaveString();
+        WithDecimalComma(() => Assert.Equal(saved, moved.ToSaveString()));
         Near(new Vector3(4.5f, 2, 1), moved.topRight);
         Near(new Vector3(1, 1.5f, 0), rect.UVToPoint(new Vector2(0.25f, 0.75f)));
 
         ConstructionRect read = new ConstructionRect();
         read.SetFromArr(A("x 1 2 3 4 5 6 7 8 9 10 11 12"), 1);
         Near(new Vector3(10, 11, 12), read.bottomRight);
+        // The page writes 1.5 with a dot, whatever the machine's own numbers look like.
+        WithDecimalComma(() => read.SetFromArr(A("1.5 2 3 4 5 6 7 8 9 10 11 12"), 0));
+        Assert.Equal(1.5f, read.topLeft.x);
         ConstructionRect tooFew = new ConstructionRect();
         tooFew.SetFromArr(A("1 2 3"), 0);
         Assert.Equal(default(ConstructionRect), tooFew);
