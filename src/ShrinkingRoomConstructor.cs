@@ -46,6 +46,7 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
     public bool copyFloorToRoof = true;
 
     private Transform LoadIt(string lvl) {
+        constructedObjects.Clear();
         Load(lvl);
 
         bool setBounds = true;
@@ -70,7 +71,11 @@ public class ShrinkingRoomConstructor : MonoBehaviour {
         while(root.parent != null) {
             root = root.parent;
         }
-        root.Translate(-bottomCenter, Space.World);
+        foreach (KeyValuePair<Transform, ConstructedObject> pair in constructedObjects) {
+            if (pair.Key.parent == null) {
+                pair.Key.Translate(-bottomCenter, Space.World);
+            }
+        }
         return root;
     }
 

@@ -122,6 +122,20 @@ public class GameTests
         Assert.False(editor.load);
         // The table's unit cube, standing about its place on the floor, reached 0.5 below the origin.
         Near(new Vector3(0, 0.5f, 0), level.construction.constructed[6].gameObject.transform.position);
+
+        // Selected again after the first room was moved aside: the new room alone is centred.
+        level.construction.constructed[6].gameObject.transform.position = new Vector3(10, 0.5f, 0);
+        editor.load = true;
+        editor.gameObject.SendMessage("OnDrawGizmosSelected");
+        Near(new Vector3(0, 0.5f, 0), level.construction.constructed[12].gameObject.transform.position);
+
+        // Two floors side by side at the top of the save move together, their middle to the origin.
+        editor.level = new TextAsset("<save><co type=\"Floor\" id=\"20\" rect=\"0;0;1;1;0;1;0;0;0;1;0;0\" /><co type=\"Floor\" id=\"21\" rect=\"1;0;1;2;0;1;1;0;0;2;0;0\" /></save>");
+        editor.load = true;
+        editor.gameObject.SendMessage("OnDrawGizmosSelected");
+        Transform[] floors = level.construction.constructed.Skip(18).Where(obj => obj.gameObject.name.StartsWith("Floor")).Select(obj => obj.gameObject.transform).ToArray();
+        Assert.Equal(-1, floors[0].position.x, 3);
+        Near(floors[0].position, floors[1].position);
     }
 
     [Fact]
