@@ -63,9 +63,8 @@ public class ConstructedWall : ConstructedObject {
         if ( found && rebuildOnChange )
         {
             BuildMesh();
-            return true;
         }
-        return false;
+        return found;
     }
 
     private void AddFilling( Rect rect) {

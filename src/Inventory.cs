@@ -412,7 +412,7 @@ public class Inventory : VMBaseType
 
     /// <summary>
     /// Moves every item with the given id to the parsed pose and re-snaps it. It then reports the
-    /// snapped position and yaw, so the page learns where snapping actually put the item.
+    /// snapped position and yaw (a wall item's roll), so the page learns where snapping actually put the item.
     /// </summary>
     public void MoveItem(string[] args)
     {
@@ -428,7 +428,7 @@ public class Inventory : VMBaseType
                 item.currentRotation = rot;
                 Sticky(item);
                 
-                Application.ExternalCall("norlelioItemMoved", item.id, item.placeholder.transform.position.x, item.placeholder.transform.position.y, item.placeholder.transform.position.z, item.placeholder.transform.localEulerAngles.y);
+                Application.ExternalCall("norlelioItemMoved", item.id, item.placeholder.transform.position.x, item.placeholder.transform.position.y, item.placeholder.transform.position.z, item.type == InventoryType.Ornament ? item.placeholder.transform.localEulerAngles.z : item.placeholder.transform.localEulerAngles.y);
             }
         }
         

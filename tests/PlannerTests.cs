@@ -302,6 +302,10 @@ public class PlannerTests
         inventory.MoveItem(A("10 -1 1 -1 90"));
         Near(new Vector3(-1, 0.075f, -1), Item(10).placeholder.transform.position);
         LastCall("norlelioItemMoved", 10, -1, 0.075f, -1, 90);
+        // A wall item reports the roll it was given.
+        inventory.AddOrnament(A("11 0.5 1.5 2 0 picture.bundle"));
+        inventory.MoveItem(A("11 0.5 1.5 2 30"));
+        LastCall("norlelioItemMoved", 11, 0.5f, 1.5f, 2.925f, 30);
     }
 
     [Fact]
