@@ -89,8 +89,8 @@ public class GameTests
         Scenes.Level level = PlayerScriptTests.Level();
         // The door is 0.9 by 2 in the middle of a 6 by 2.4 wall; the window's pane 1 by 0.8 about 1.4 up.
         Near(new Rect(0.5f - 0.075f * 0.999f, 0, 0.15f * 0.999f, 2 / 2.4f * 0.999f), ((ConstructedWall)level.construction.constructed[2]).holes.Single().hole);
-        Near(new Rect(0.5f - 0.5f / 6 * 0.999f, 1.4f / 2.4f - 0.4f / 2.4f * 0.999f, 1 / 6f * 0.999f, 0.8f / 2.4f * 0.999f), ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole);
         Rect window = ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole;
+        Near(new Rect(0.5f - 0.5f / 6 * 0.999f, 1.4f / 2.4f - 0.4f / 2.4f * 0.999f, 1 / 6f * 0.999f, 0.8f / 2.4f * 0.999f), window);
         WithDecimalComma(() => level = PlayerScriptTests.Level());
         Near(window, ((ConstructedWall)level.construction.constructed[4]).holes.Single().hole);
     }

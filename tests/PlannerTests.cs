@@ -193,8 +193,8 @@ public class PlannerTests
     {
         ConstructionRect rect = new ConstructionRect(new Vector3(0, 2, 0), new Vector3(4, 2, 0), Vector3.zero, new Vector3(4, 0, 0));
         ConstructionRect moved = rect.Offset(new Vector3(0.5f, 0, 1));
-        Assert.Equal(moved, ConstructionRect.FromSaveString(moved.ToSaveString()));
         string saved = moved.ToSaveString();
+        Assert.Equal(moved, ConstructionRect.FromSaveString(saved));
         WithDecimalComma(() => Assert.Equal(saved, moved.ToSaveString()));
         Near(new Vector3(4.5f, 2, 1), moved.topRight);
         Near(new Vector3(1, 1.5f, 0), rect.UVToPoint(new Vector2(0.25f, 0.75f)));
