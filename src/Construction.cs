@@ -86,24 +86,24 @@ public class Construction : VMBaseType {
     }
     public ConstructedObject AddWall(string[] args) {
         DoDebug("Add wall called");
-        ConstructedWall plane = new ConstructedWall();
-        plane.id = ToInt(args[0]);
-        plane.thickness = ToFloat(args[14]);
-        plane.isInnerWall = ToBool(args[1]);
-        plane.rect = new ConstructionRect();
-        plane.rect.SetFromArr(args, 2);
-        plane.uvScale = new Vector2(1,1);
-        plane.type = ConstructionType.Wall;
+        ConstructedWall wall = new ConstructedWall();
+        wall.id = ToInt(args[0]);
+        wall.thickness = ToFloat(args[14]);
+        wall.isInnerWall = ToBool(args[1]);
+        wall.rect = new ConstructionRect();
+        wall.rect.SetFromArr(args, 2);
+        wall.uvScale = new Vector2(1,1);
+        wall.type = ConstructionType.Wall;
 
         GameObject obj = Instantiate(wallPrefab) as GameObject;
         obj.name = "Wall "+args[0];
-        plane.gameObject = obj;
-        plane.gameObject.layer = LayerMask.NameToLayer("Walls");
+        wall.gameObject = obj;
+        wall.gameObject.layer = LayerMask.NameToLayer("Walls");
 
-        plane.BuildMesh();
+        wall.BuildMesh();
 
-        AddToList (plane);
-        return plane;
+        AddToList (wall);
+        return wall;
     }
 
     /***********/
@@ -128,8 +128,8 @@ public class Construction : VMBaseType {
                 } else {
                     success = true;
                     Vector3 center = wall.AddHole(windowid, rect);
-                    InventoryItem pos = pInventory.AddInventory(new string[]{string.Empty+windowid, center.x+"", center.y+"", center.z+"", "0", url, placeholderType});
-                    wall.AddWindowObject(windowid, pos);
+                    InventoryItem window = pInventory.AddInventory(new string[]{string.Empty+windowid, center.x+"", center.y+"", center.z+"", "0", url, placeholderType});
+                    wall.AddWindowObject(windowid, window);
                     int fillQuantity = 0;
                     foreach ( Rect filling in wall.fillings ) {
                         if ( filling.width + filling.height > 0.01f ) {
@@ -148,7 +148,7 @@ public class Construction : VMBaseType {
                             rects[fillQuantity++].yMax *= 100;
                         }
                     }
-                    return pos;
+                    return window;
                 }
             }
         }
