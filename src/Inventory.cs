@@ -118,11 +118,6 @@ public class Inventory : VMBaseType
         // args[5] = Download URL
         // args[6] = placeholder type
 
-        string str = "Arguments: " + args.Length + "\n";
-        foreach(string s in args){
-            str+=s+"\n";
-        }
-
         // A missing or unrecognized type tag falls back to the generic placeholder.
         GameObject placeholder = GetPlaceholder( (args.Length >= 7) ? args[6] : "generic");
         placeholder = Instantiate(placeholder) as GameObject;
@@ -270,16 +265,16 @@ public class Inventory : VMBaseType
         {
             case InventoryType.Furniture:
 
-                Vector3 pos0 = Vector3.zero;
+                Vector3 floorPoint = Vector3.zero;
 
                 // Casts down from one unit above the current point, so an item resting on or
                 // slightly sunk into the floor still finds it.
                 if (RaycastSimple(
                     item.placeholder.transform.position + Vector3.up,
-                    -Vector3.up, out pos0,
+                    -Vector3.up, out floorPoint,
                     floorsLayer))
                 {
-                    item.placeholder.transform.position = pos0;
+                    item.placeholder.transform.position = floorPoint;
                 }
 
                 // Floor items only turn about the vertical axis.
@@ -369,16 +364,16 @@ public class Inventory : VMBaseType
 
             case InventoryType.Lamp:
 
-                Vector3 pos5 = Vector3.zero;
+                Vector3 ceilingPoint = Vector3.zero;
 
                 // Mirror of the floor case: casts up from one unit below onto the roofs layer.
                 if (RaycastSimple(
                     item.placeholder.transform.position - Vector3.up,
                     Vector3.up, 
-                    out pos5,
+                    out ceilingPoint,
                     roofsLayer))
                 {
-                    item.placeholder.transform.position = pos5;
+                    item.placeholder.transform.position = ceilingPoint;
                 }
 
                 item.placeholder.transform.eulerAngles = new Vector3(0, item.currentRotation, 0);
@@ -395,16 +390,16 @@ public class Inventory : VMBaseType
     /// Coroutine that never ends on its own. About once per second it reports, through DoError with
     /// id -3, the placeholder's position, plus the loaded object's position once that exists.
     /// </summary>
-    public IEnumerator OutputPosition(InventoryItem go)
+    public IEnumerator OutputPosition(InventoryItem item)
     {
         float lasttime = Time.time;
         while(true){
         if(lasttime < Time.time){
             lasttime = Time.time+1;
-            if(go.gameObject == null)
-                DoError(-3, go.placeholder.name + ": " + go.placeholder.gameObject.transform.position);
+            if(item.gameObject == null)
+                DoError(-3, item.placeholder.name + ": " + item.placeholder.gameObject.transform.position);
             else
-                DoError(-3, go.placeholder.name + ": " + go.placeholder.gameObject.transform.position + " : " +  go.gameObject.transform.position);
+                DoError(-3, item.placeholder.name + ": " + item.placeholder.gameObject.transform.position + " : " +  item.gameObject.transform.position);
         }
         yield return 1;
         }
