@@ -97,16 +97,16 @@ public class ConstructedObject
         vertices[7] = vertices[3];
 
         Plane p = new Plane(vertices[0], vertices[1], vertices[2]);
-		float tph = thickness / 2f;
-		vertices[0] -= p.normal * tph;
-		vertices[1] -= p.normal * tph;
-		vertices[2] -= p.normal * tph;
-		vertices[3] -= p.normal * tph;
+		float halfThickness = thickness / 2f;
+		vertices[0] -= p.normal * halfThickness;
+		vertices[1] -= p.normal * halfThickness;
+		vertices[2] -= p.normal * halfThickness;
+		vertices[3] -= p.normal * halfThickness;
 
-		vertices[4] += p.normal * tph;
-		vertices[5] += p.normal * tph;
-		vertices[6] += p.normal * tph;
-		vertices[7] += p.normal * tph;
+		vertices[4] += p.normal * halfThickness;
+		vertices[5] += p.normal * halfThickness;
+		vertices[6] += p.normal * halfThickness;
+		vertices[7] += p.normal * halfThickness;
 
         //vertical: vertical
         uvVertical[0] = new Vector2(0, 0);
